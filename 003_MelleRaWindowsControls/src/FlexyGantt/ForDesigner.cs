@@ -1,0 +1,7 @@
+using System.Windows.Controls;
+using MelleRa.Windows.Controls.FlexyGantt;
+using MelleRa.Windows.Controls.Gantt.Model;
+
+namespace MelleRa.Windows.Controls.FlexyGantt
+{
+}

@@ -1,0 +1,13 @@
+namespace ExcelOpenXmlPlugin
+{
+	/// <summary>
+	/// Cell sides used to index border styles.
+	/// </summary>
+	public enum Border
+	{
+		Left,
+		Right,
+		Top,
+		Bottom
+	}
+}
