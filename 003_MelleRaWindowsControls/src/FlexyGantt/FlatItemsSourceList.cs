@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using MelleRa.Windows.Controls.Gantt;
-using MelleRa.Windows.Controls.FlexyGantt.Utils;
 
 namespace MelleRa.Windows.Controls.FlexyGantt
 {

@@ -1,4 +1,3 @@
-using MelleRa.Windows.Controls.Gantt.DataRendering;
 using System;
 using System.Collections;
 using System.Collections.Specialized;

@@ -9,7 +9,6 @@ namespace MelleRa.Windows.Controls.FlexyGantt
     /// <summary>
     /// Hooks that let a host map tasks onto visible rows when parents are collapsed.
     /// </summary>
-    public delegate void BeforeExpandEventHandler(object sender, BeforeExpandEventArgs args);
     public delegate object GetCollapsibleParentCallback(object task);
     public delegate object GetVisibleParentCallback(object task, object collapsibleParent);
     public delegate System.Collections.IEnumerable GetGridChildrenOfParentCallback(object collapsibleParent);

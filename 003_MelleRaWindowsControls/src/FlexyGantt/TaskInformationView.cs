@@ -7,7 +7,6 @@ using MelleRa.Windows.Controls.Gantt.Primitives;
 using MelleRa.Windows.Controls.FlexyGantt;
 using System.Windows.Markup;
 using MelleRa.Windows.Controls.Gantt.Model;
-using MelleRa.Windows.Controls.Gantt.Commands;
 
 namespace MelleRa.Windows.Controls.FlexyGantt
 {

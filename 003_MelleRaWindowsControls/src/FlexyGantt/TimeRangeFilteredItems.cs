@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Data;
 using MelleRa.Windows.Controls.Gantt.Utils;
+using MelleRa.Windows.Controls.Gantt;
 
 namespace MelleRa.Windows.Controls.FlexyGantt
 {

@@ -81,4 +81,79 @@ namespace MelleRa.Windows.Controls.Gantt
         CtrlAndLeftMouseButtonDownDrag = 2
     }
 
+    public enum TimeScaleType
+    {
+        Minutes,
+        Hours,
+        Days,
+        Weeks,
+        Months,
+        Years,
+        Custom
+    }
+
+    /// <summary>
+    /// Whether default start times are taken from the project start or worked back from its end.
+    /// </summary>
+    public enum ScheduleFrom
+    {
+        ProjectStartDate,
+        ProjectEndDate
+    }
+
+    public enum ScrollDirection
+    {
+        Up,
+        Down,
+        Left,
+        Right
+    }
+
+    public enum ScrollOrientation
+    {
+        Horizontal,
+        Vertical
+    }
+
+    public enum NewDependencyAddScenarioType
+    {
+        None,
+        UserDragDrop,
+        UserDragOver,
+        UserGridEdit
+    }
+
+    /// <summary>
+    /// The order matters: ToStringType shows seconds below Minute, minutes below Hour and hours
+    /// below Day.
+    /// </summary>
+    public enum RoundToOptions
+    {
+        None = 0,
+        Auto = 1,
+        Minute = 2,
+        FifteenMinutes = 3,
+        ThirtyMinutes = 4,
+        Hour = 5,
+        HalfDay = 6,
+        Day = 7
+    }
+
+    /// <summary>
+    /// Returns the working periods of the given day.
+    /// </summary>
+    public delegate TimePeriodCollection WorkTimeScheduleProvider(DateTime date);
+
+    public delegate void ProvideCustomHeaderTextEventHandler(object sender, ProvideCustomHeaderTextEventArgs args);
+
+    public delegate void ProvideCustomTimeIntervalsEventHandler(object sender, ProvideCustomTimeIntervalsEventArgs args);
+
+    public delegate void SelectedRowsDragEventHandler(object sender, SelectedRowsDragEventArgs e);
+
+    public delegate void SelectedRowsDropEventHandler(object sender, SelectedRowsDropEventArgs e);
+
+    public delegate void SelectedRowsDroppedEventHandler(object sender, SelectedRowsDroppedEventArgs e);
+
+    public delegate void ZoomedEventHandler(object sender, ZoomedEventArgs args);
+
 }

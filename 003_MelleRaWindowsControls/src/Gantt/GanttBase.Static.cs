@@ -1,5 +1,4 @@
 using MelleRa.Windows.Controls.Gantt;
-using MelleRa.Windows.Controls.Gantt.Data.Entities;
 using MelleRa.Windows.Controls.Gantt.Resources;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using MelleRa.Windows.Controls.Gantt.View;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MelleRa.Windows.Controls.Gantt.Utils;
 
 namespace MelleRa.Windows.Controls.Gantt
 {

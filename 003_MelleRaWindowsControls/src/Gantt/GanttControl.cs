@@ -12,7 +12,6 @@ namespace MelleRa.Windows.Controls.Gantt
     using System.Windows.Threading;
     using System.Collections.Specialized;
     using MelleRa.Windows.Controls.Gantt.Model;
-    using MelleRa.Windows.Controls.Gantt.Visitor;
     using MelleRa.Windows.Controls.Gantt.View;
     using MelleRa.Windows.Controls.Gantt.Utils;
     using System.Collections.ObjectModel;

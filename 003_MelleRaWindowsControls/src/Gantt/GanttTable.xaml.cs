@@ -3,12 +3,10 @@
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.CompatibilityExtension;
     using MelleRa.Windows.Controls.Gantt.Utils;
     using MelleRa.Windows.Controls.FlexyGantt;
     using MelleRa.Windows.Controls.Gantt.Model;
     using System.Windows.Controls.Primitives;
-    using MelleRa.Windows.Controls.Gantt.Commands;
     using MelleRa.Undo;
     using MelleRa.ProjectModel;
     using MelleRa.Windows.Controls.Gantt.View;

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
+using MelleRa.Windows.Controls.Gantt.Utils;
 
 namespace MelleRa.Windows.Controls.Gantt
 {

@@ -12,7 +12,7 @@ namespace MelleRa.Windows.Controls.Gantt
     {
         static List<UIElement> elements = new List<UIElement>(); 
         static List<DependencyObject> hitResultsList = new List<DependencyObject>();
-        internal static IEnumerable<UIElement> FindDataGridRows(Point point, GanttTableBase subtree)
+        internal static IEnumerable<UIElement> FindDataGridRows(this Point point, GanttTableBase subtree)
         {
             elements.Clear();
             VisualTreeHelper.HitTest(subtree, null, target, new PointHitTestParameters(point));

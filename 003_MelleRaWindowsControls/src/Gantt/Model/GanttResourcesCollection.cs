@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using MelleRa.Windows.Controls.Gantt.Model.Serialization;
 
 namespace MelleRa.Windows.Controls.Gantt.Model
 {

@@ -1,5 +1,4 @@
 using System;
-using MelleRa.Windows.Controls.Gantt.Model.Serialization;
 
 namespace MelleRa.Windows.Controls.Gantt.Model
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Data;
 using System.Windows;
-using MelleRa.Windows.Controls.Gantt.Model.Serialization;
 
 namespace MelleRa.Windows.Controls.Gantt.Model
 {

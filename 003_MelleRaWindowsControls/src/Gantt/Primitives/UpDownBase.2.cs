@@ -134,7 +134,7 @@ namespace MelleRa.Windows.Controls.Gantt.Primitives
         {
             TimeSpan ts;
             if (TextBox != null && TimeSpan.TryParse(TextBox.Text, out ts))
-                ToolTipText = ToStringType.FromTimeSpan(ts, RoundToOptions.None);
+                ToolTipText = ToStringType.FromTimeSpan(ts, MelleRa.Windows.Controls.Gantt.RoundToOptions.None);
             else
                 ToolTipText = MelleRa.Windows.Controls.Gantt.Resources.LocalizedStrings.GetLocalizedString("PleaseProvideCorrectFormatString");
         }

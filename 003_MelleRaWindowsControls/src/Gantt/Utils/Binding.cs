@@ -96,7 +96,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// path must be the name of one public instance property, not a dotted binding path. If the
         /// property is not found, pi is null and the call throws.
         /// </summary>
-        public static T GetValue<T>(object source, string path, IValueConverter converter)
+        public static T GetValue<T>(this object source, string path, IValueConverter converter)
         {
             // Only the runtime type of source is searched, not the declared type.
             PropertyInfo pi = source.GetType().GetProperty(path,

@@ -121,7 +121,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// <typeparam name="T"></typeparam>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public static T FindAncestor<T>(DependencyObject obj) where T : DependencyObject
+        public static T FindAncestor<T>(this DependencyObject obj) where T : DependencyObject
         {
             while (obj != null)
             {
@@ -146,7 +146,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
             return FindAncestor<T>((DependencyObject)obj);
         }
 
-        public static T GetChild<T>(DependencyObject parent, bool onlyVisible) where T : UIElement
+        public static T GetChild<T>(this DependencyObject parent, bool onlyVisible = false) where T : UIElement
         {
             List<T> children = new List<T>();
             GetChildren<T>(parent, ref children, false, onlyVisible);
@@ -162,7 +162,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// <param name="children"></param>
         /// <param name="recurseThroughMatches"></param>
         /// <param name="onlyVisible"></param>
-        public static void GetChildren<T>(DependencyObject parent, ref List<T> children,
+        public static void GetChildren<T>(this DependencyObject parent, ref List<T> children,
             bool recurseThroughMatches, bool onlyVisible) where T : UIElement
         {
             if (parent == null || !(parent is Visual))
@@ -195,7 +195,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
             }
         }
 
-        internal static T GetMatchingChildWithDataContext<T>(DependencyObject parent, object dataContextOfChild) where T : FrameworkElement
+        internal static T GetMatchingChildWithDataContext<T>(this DependencyObject parent, object dataContextOfChild) where T : FrameworkElement
         {
             int count = VisualTreeHelper.GetChildrenCount(parent);
             if (count > 0)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelleRa.Windows.Controls.Gantt.Model;
-using MelleRa.Windows.Controls.Gantt.Editors;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using System.Collections;
 

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using MelleRa.Windows.Controls.Gantt.ValueConverters;
 using System.Windows.Data;
 using MelleRa.Windows.Controls.Gantt.View;
-using MelleRa.Windows.Controls.Gantt.ViewModel;
 using System.Linq;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using System.Windows.Input.StylusPlugIns;
@@ -501,7 +500,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 						// When enforcement is on, constraints are applied in the order given by
 						// OrderedDependencyList over all dependencies.
 						OrderedDependencyList ordDeps = new OrderedDependencyList(this.Dependencies);
-						foreach (var item in ordDeps)
+						foreach (IActivity item in ordDeps)
 						{
 							ApplyDependencyConstraints(item);
 						}

@@ -984,7 +984,7 @@ namespace MelleRa.Windows.Controls.Gantt.View
                     // tooltip's own data context.
                     b.ConverterParameter = ActivityView;
                     b.Path = GC.ToolTipContentBinding.Path;
-                    TaskTooltip.SetBinding(ToolTip.ContentProperty, b);
+                    TaskTooltip.SetBinding(ContentControl.ContentProperty, b);
                 }
                 // A tooltip whose content resolves to null is hidden.
                 Binding contentVisibilityPropertyBinding = new Binding("Content");

@@ -83,12 +83,12 @@ namespace MelleRa.ProjectModel
 					}
 				}
 				string value = "Calendar ID: " + ID;
-				Calendar calendar = new Calendar(ID, lstWeekDays, value);
+				Calendar weekCalendar = new Calendar(ID, lstWeekDays, value);
 				List<WeekDay> lstExceptions = new List<WeekDay>();
 				// Seven undefined entries, one per weekday, so no weekday is overridden.
 				for (int index = 0; index < 7; index++)
 					lstExceptions.Add(WeekDay.Undefined);
-				_calWithExceptions = new CalendarWithExceptions(calendar, lstExceptions, lstWorkingDayExceptions, lstNonWorkingDayExceptions);
+				_calWithExceptions = new CalendarWithExceptions(weekCalendar, lstExceptions, lstWorkingDayExceptions, lstNonWorkingDayExceptions);
 			}
 		}
 
