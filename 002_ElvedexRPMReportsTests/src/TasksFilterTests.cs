@@ -8,6 +8,7 @@ using Elvedex.RPM.Reports.BaseReport;
 using Elvedex.RPM.Reports.FinishedTasks;
 using Elvedex.RPM.Reports.OverdueTasks;
 using Elvedex.RPM.Reports.ResourceTasks;
+using MelleRa.Windows.Controls.Gantt;
 
 namespace Elvedex.RPM.Reports.Tests
 {
@@ -71,7 +72,6 @@ namespace Elvedex.RPM.Reports.Tests
         }
 
         [Test]
-        [Ignore]
         public void FilterOverdueTasksTest()
         {
             var reportBase = new OverdueTasksReport(null);
