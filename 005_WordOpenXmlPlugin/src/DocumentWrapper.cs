@@ -5,6 +5,7 @@ namespace WordOpenXmlPlugin
     using System.IO;
     using System.Linq;
 
+    using DocumentFormat.OpenXml;
     using DocumentFormat.OpenXml.Packaging;
     using DocumentFormat.OpenXml.Wordprocessing;
 
