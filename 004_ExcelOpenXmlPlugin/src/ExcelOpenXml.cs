@@ -301,14 +301,16 @@ namespace ExcelOpenXmlPlugin
                                 _documentWrapper.InsertImage(workbookPart, tag.Value as Bitmap, col, CellHelper.GetRowIndex(cell), 10000, 10000, 0, 0);
                             }
                         }
+                        // The picture stands in for its tag, so the tag text leaves the cell.
+                        item.InnerXml = item.InnerXml.Replace(tag.Key, string.Empty);
                     }
                     else
                     {
-                        // Replacing in InnerXml rather than InnerText keeps rich-text runs. A
-                        // value with XML special characters would make the markup invalid.
+                        // Replacing in InnerXml rather than InnerText keeps rich-text runs. The
+                        // value is escaped so that it reaches the cell as text.
                         if (item.InnerXml != null)
                         {
-                            item.InnerXml = item.InnerXml.Replace(tag.Key, tag.Value.ToString());
+                            item.InnerXml = item.InnerXml.Replace(tag.Key, System.Security.SecurityElement.Escape(tag.Value.ToString()));
                         }
                     }
                 }
@@ -352,8 +354,8 @@ namespace ExcelOpenXmlPlugin
                         value = SetFormat(format, value);
                     }
 
-                    // The same tag written twice in one string would make Add throw.
-                    resultDictionary.Add(tagFull, value);
+                    // The same tag may stand twice in one string; it is replaced everywhere.
+                    resultDictionary[tagFull] = value;
                 }
             }
             return resultDictionary;

@@ -53,8 +53,13 @@ namespace ExcelOpenXmlPlugin
 		{
 			get { return _table.Reference.Value.Split(':')[1]; }
 			// Text replacement on the whole reference: if the first cell equals the last one, both
-			// halves are rewritten.
-			set { _table.Reference.Value = _table.Reference.Value.Replace(LastCellReference, value); }
+			// halves are rewritten. The autoFilter range ends on the same cell and grows with it.
+			set
+			{
+				if (_table.AutoFilter != null && _table.AutoFilter.Reference != null)
+					_table.AutoFilter.Reference.Value = _table.AutoFilter.Reference.Value.Replace(LastCellReference, value);
+				_table.Reference.Value = _table.Reference.Value.Replace(LastCellReference, value);
+			}
 		}
 
 		/// <summary>
@@ -293,10 +298,10 @@ namespace ExcelOpenXmlPlugin
 				// Turned into an inline string so the indexed text belongs to this cell alone and
 				// the shared string stays intact for the other copies.
 				cell.DataType = CellValues.InlineString;
-				// For "#{NAME[D]}" and index 3 this yields "#{NAME[3]}"; the bracket content is
-				// replaced, the rest kept.
-				tag = TagsHelper.TagNameShort.Replace(tag, "$1[" + rowIndex + "]$3");
-				cell.InlineString = new InlineString { Text = new Text(TagsHelper.TagFull.Replace(sharedStringItem.InnerText, tag)) };
+				// For "#{NAME[D]}" and index 3 this yields "#{NAME[3]}"; the bracket content of
+				// each tag is replaced, the rest kept.
+				cell.InlineString = new InlineString { Text = new Text(TagsHelper.TagFull.Replace(sharedStringItem.InnerText,
+					match => TagsHelper.TagNameShort.Replace(match.Value, "$1[" + rowIndex + "]$3"))) };
 			}
 		}
 
