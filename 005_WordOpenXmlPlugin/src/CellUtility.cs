@@ -247,17 +247,20 @@ namespace WordOpenXmlPlugin
             // delete the old run
             runTobeDeleted.Remove();
         }
+        // Hyperlink text is part of the paragraph text rebuilt below, so the links go too.
+        foreach (var hyperlink in paragraph.Elements<Hyperlink>().ToList())
+            hyperlink.Remove();
 
         // With an empty or null oldText the whole paragraph text is replaced by newText.
         string finalText = string.IsNullOrEmpty(oldText) ? newText : text.Replace(oldText, newText);
-        // Each '\n' in the result becomes its own run, with a Break between runs, so line breaks
+        // Each '\n' in the result becomes its own run, ended by a Break inside it, so line breaks
         // show up in Word.
         string[] lines = finalText.Split('\n');
 
         for (int i = 0; i < lines.Length; i++)
         {
-          // generate the new Run
-            var newRun = new Run(new Text(lines[i]));
+          // generate the new Run; spaces at the ends of its text are kept
+            var newRun = new Run(new Text(lines[i]) { Space = SpaceProcessingModeValues.Preserve });
             if (oldRunProperties != null)
             newRun.RunProperties = (RunProperties)oldRunProperties.CloneNode(true);
 
@@ -265,7 +268,7 @@ namespace WordOpenXmlPlugin
 
             if (i < lines.Length - 1)
             {
-                paragraph.Append(new Break());
+                newRun.Append(new Break());
             }
         }
     }

@@ -75,7 +75,7 @@ namespace WordOpenXmlPlugin
                 {
                     var tableCellProperties = prop;
                     OpenXmlElement[] openXmlElements = new OpenXmlElement[1];
-                    openXmlElements[0] = new VerticalMerge { Val = MergedCellValues.Continue };
+                    openXmlElements[0] = new VerticalMerge { Val = MergedCellValues.Restart };
                     tableCellProperties.Append(openXmlElements);
                 }
             }
@@ -147,9 +147,9 @@ namespace WordOpenXmlPlugin
 
                     if (vm != null)
                     {
-                        // A merge mark without Val, or with a value other than Continue, adds this
-                        // row and looks further up.
-                        if (vm.Val == null || vm.Val != MergedCellValues.Continue)
+                        // A merge mark without Val, or with Continue, continues the merge above:
+                        // it adds this row and looks further up. A Restart starts the merge here.
+                        if (vm.Val == null || vm.Val == MergedCellValues.Continue)
                         {
                             found = SpanRowsUp(rowIndex - 1) + 1;
                         }

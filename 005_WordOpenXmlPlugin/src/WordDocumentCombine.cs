@@ -39,8 +39,9 @@ namespace WordOpenXmlPlugin
                         AltChunk altChunk = new AltChunk();
                         altChunk.Id = id;
                         // Word merges altChunk content into the body when it opens the file; the
-                        // file itself keeps the imported documents as separate parts.
-                        body.AppendChild(altChunk);
+                        // file itself keeps the imported documents as separate parts. The body's
+                        // final section properties stay last.
+                        body.InsertBefore(altChunk, body.GetFirstChild<SectionProperties>());
                     }
                 }
             }

@@ -302,9 +302,8 @@ namespace WordOpenXmlPlugin
                         var fullTag = match.Value;
                         var nameTag = TagsHelper.TagNameFull.Match(fullTag).Value;
 
-                        // The format is matched against the whole cell or paragraph text, not the
-                        // current tag, so every tag here uses the first format found in that text.
-                        var format = TagsHelper.TagFormatting.Match(cellText).Groups[2].Value;
+                        // Each tag carries its own format.
+                        var format = TagsHelper.TagFormatting.Match(fullTag).Groups[2].Value;
                         string value;
                         if (_prepareTagAndValue.ContainsKey(nameTag))
                         {
