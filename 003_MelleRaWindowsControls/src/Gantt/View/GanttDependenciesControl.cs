@@ -135,8 +135,15 @@ DependencyProperty.Register("DependencyLineBarStroke", typeof(Brush), typeof(Gan
             // Every generated container is reported to the parent control so it can track live
             // lines; this needs GC to be found.
             GanttDependencyLine _gdl = new GanttDependencyLine(this);
+            _gdl.ContextMenu = this.DepLineContextMenu;
+            _gdl.ContextMenuOpening += DepLine_ContextMenuOpening;
             GC.OnDependencyLineAdded(new DependencyLineEventArgs(_gdl));
             return _gdl;
+        }
+
+        private void DepLine_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            _curCMLine = (GanttDependencyLine)sender;
         }
 
         protected override void ClearContainerForItemOverride(System.Windows.DependencyObject element, object item)

@@ -59,6 +59,7 @@ namespace MelleRa.Windows.Controls.Gantt.View
 
             this.Focusable = false;
             SetTaskBarAdornerTemplateBinding();
+            SetTaskBarBackgroundTemplateBinding();
 
             Binding startTimeBinding = new Binding("ActivityView.Activity.StartTime");
             startTimeBinding.RelativeSource = new RelativeSource(RelativeSourceMode.Self);
@@ -713,7 +714,7 @@ namespace MelleRa.Windows.Controls.Gantt.View
             get { return (Visibility)GetValue(ResizeCueVisibilityProperty); }
             set { SetValue(ResizeCueVisibilityProperty, value); }
         }
-        public static readonly DependencyProperty ProgressBarMarginProperty = DependencyProperty.Register("ProgressBarMargin", typeof(Thickness), typeof(GanttTaskItemBar), new PropertyMetadata(null));
+        public static readonly DependencyProperty ProgressBarMarginProperty = DependencyProperty.Register("ProgressBarMargin", typeof(Thickness), typeof(GanttTaskItemBar), new PropertyMetadata(new Thickness()));
         public Thickness ProgressBarMargin
         {
             get { return (Thickness)GetValue(ProgressBarMarginProperty); }
@@ -1151,10 +1152,10 @@ namespace MelleRa.Windows.Controls.Gantt.View
             // shows when the task ends at or before the visible start. Each cue also needs its
             // matching template to be set.
             BrowseToTaskCueRightVisibility =
-            TaskBarBrowseToCueLeftTemplate != null && (StartTime >= GanttChart.VisualEndTime)
+            TaskBarBrowseToCueRightTemplate != null && (StartTime >= GanttChart.VisualEndTime)
             ? Visibility.Visible : Visibility.Collapsed;
             BrowseToTaskCueLeftVisibility =
-            TaskBarBrowseToCueRightTemplate != null && (EndTime <= GanttChart.VisualStartTime)
+            TaskBarBrowseToCueLeftTemplate != null && (EndTime <= GanttChart.VisualStartTime)
            ? Visibility.Visible : Visibility.Collapsed;
         }
         private void Common_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -68,11 +68,10 @@ namespace MelleRa.ProjectModel
 						// It is an exception element
 						bool isWorking = ProjectWeekDay.IsDayWorking(element);
 						List<DateTime> dates = GetDaysRangeInWeekDay(element);
-						List<WorkDayWorkingTime> lstWorkingTimes = new List<WorkDayWorkingTime>();
 						foreach (DateTime dt in dates)
 						{
-							// The same list is shared by every day in the range and refilled on
-							// each pass, so all these days end up with the accumulated times.
+							// Each day of the range gets its own list of the working times.
+							List<WorkDayWorkingTime> lstWorkingTimes = new List<WorkDayWorkingTime>();
 							ProjectWeekDay.ParseWorkingTimes(element, lstWorkingTimes);
 							ExceptionDay ed = new ExceptionDay(dt.Date.ToShortDateString(), dt, lstWorkingTimes);
 							if (isWorking)
@@ -132,14 +131,14 @@ namespace MelleRa.ProjectModel
 			DateTime fromDate = (DateTime)nmTimePeriod.Element(Project.ProjectXMLNamespace + "FromDate");
 			DateTime toDate = (DateTime)nmTimePeriod.Element(Project.ProjectXMLNamespace + "ToDate");
 			DateTime dt = fromDate;
-			// do-while adds the start date even when the range is empty or reversed, and stops
-			// before ToDate's own day.
+			// do-while adds the start date even when the range is empty or reversed, and ends
+			// with ToDate's own day (MS Project writes ToDate as that day's 23:59).
 			do
 			{
 				lstDates.Add(dt);
 				dt = dt + TimeSpan.FromDays(1);
 			}
-			while (dt.Date < toDate.Date);
+			while (dt.Date <= toDate.Date);
 			return lstDates;
 		}
 
