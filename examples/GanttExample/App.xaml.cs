@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace GanttExample
+{
+    public partial class App : Application
+    {
+    }
+}
