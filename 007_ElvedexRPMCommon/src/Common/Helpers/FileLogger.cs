@@ -8,15 +8,10 @@ namespace Elvedex.RPM.Common.Helpers
 	/// </summary>
 	public static class FileLogger
 	{
-		private static readonly object _lock = new object();
-
 		public static void PluginLoadLog(string message)
 		{
 			var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginLoad.log");
-			lock (_lock)
-			{
-				File.AppendAllText(path, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1}{2}", DateTime.Now, message, Environment.NewLine));
-			}
+			File.AppendAllText(path, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1}{2}", DateTime.Now, message, Environment.NewLine));
 		}
 	}
 }

@@ -24,7 +24,7 @@ namespace Elvedex.RPM.Common.Helpers
 		/// </summary>
 		public static bool IsSameEmployee(this Resource resource, Resource other)
 		{
-			return other != null && resource.ResourceId == other.ResourceId;
+			return resource.ResourceId == other.ResourceId;
 		}
 	}
 }
