@@ -28,7 +28,7 @@ namespace SpecificatorHost
             }
             if (args.Length < 3)
             {
-                Console.Error.WriteLine("SpecificatorHost <template> <target folder> <target name> [NAME=value | NAME=a|b|c | NAME=@picture.png]...");
+                Console.Error.WriteLine("SpecificatorHost <template> <target folder> <target name> [NAME=value | NAME=a|b|c | NAME=a;b|c | NAME=@picture.png]...");
                 Console.Error.WriteLine("SpecificatorHost combine <result> <document> <document>...");
                 return 1;
             }
@@ -43,6 +43,7 @@ namespace SpecificatorHost
             foreach (var pair in args.Skip(3).Select(arg => arg.Split(new[] { '=' }, 2)))
             {
                 plugin.DataForOutput[pair[0]] = pair[1].StartsWith("@") ? new Bitmap(pair[1].Substring(1))
+                    : pair[1].Contains(";") ? pair[1].Split('|').Select(element => element.Split(';')).ToArray()
                     : pair[1].Contains("|") ? (object)pair[1].Split('|') : pair[1];
             }
             plugin.Run();
