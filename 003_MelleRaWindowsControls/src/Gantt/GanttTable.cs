@@ -329,6 +329,13 @@ protected GanttControl GanttControl{
 			resCol		= Columns[6];
 			predCol		= Columns[7];
 
+			// Each read-only switch locks its own columns.
+			BindingOperations.SetBinding(startCol, DataGridColumn.IsReadOnlyProperty, new Binding("IsStartTimesReadOnly") { Source = this });
+			BindingOperations.SetBinding(endCol, DataGridColumn.IsReadOnlyProperty, new Binding("IsStartTimesReadOnly") { Source = this });
+			BindingOperations.SetBinding(effortCol, DataGridColumn.IsReadOnlyProperty, new Binding("IsEffortReadOnly") { Source = this });
+			BindingOperations.SetBinding(progCol, DataGridColumn.IsReadOnlyProperty, new Binding("IsProgressPercentReadOnly") { Source = this });
+			BindingOperations.SetBinding(predCol, DataGridColumn.IsReadOnlyProperty, new Binding("IsDepLinesReadOnly") { Source = this });
+
 			UpdateColHeadersText();
 
 			GanttControl gc = this.FindAncestor<GanttControl>();
