@@ -252,6 +252,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
 
         void pageLeft_ProgressCompleted(object sender, EventArgs e)
         {
+            circularProgress.ProgressCompleted -= pageLeft_ProgressCompleted;
             pagingCount--;
             GanttChart.PageLeft();
         }
@@ -276,6 +277,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
 
         void pageRight_ProgressCompleted(object sender, EventArgs e)
         {
+            circularProgress.ProgressCompleted -= pageRight_ProgressCompleted;
             pagingCount++;
             GanttChart.PageRight();
         }
