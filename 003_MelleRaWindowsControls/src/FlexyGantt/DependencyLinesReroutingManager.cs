@@ -112,9 +112,8 @@ namespace MelleRa.Windows.Controls.FlexyGantt
             ProcessDepList();
 
            //we need to be sure if the graph is totally loaded before trying to compute alternative paths
-            if (!flexyGantt.IsLoaded)
-                fxgantt.Loaded += new RoutedEventHandler(fxgantt_Loaded);
-            else
+            fxgantt.Loaded += new RoutedEventHandler(fxgantt_Loaded);
+            if (flexyGantt.IsLoaded)
                 fxgantt_Loaded(null,null);
 
             //when Unloaded remove the loaded handler
@@ -183,6 +182,12 @@ namespace MelleRa.Windows.Controls.FlexyGantt
             if (ignoreCollectionChange)
                 return;
 
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                ProcessDepList();
+                return;
+            }
+
             if (e.OldItems != null)
             {
                 foreach (var  item in e.OldItems)
@@ -227,7 +232,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                                // collapse event.
                                object collapsibleStart = getCollapsibleParent.Invoke(depInfo.StartTask);
 
-                               if (collapsibleStart != null)
+                               if (collapsibleStart != null && collapsibleStart != getCollapsibleParent.Invoke(depInfo.EndTask))
                                {
                                    FlexyNodeData fndStart = fxgantt.FlatTreeItemsSource.GetItemFromDataSource(collapsibleStart) as FlexyNodeData;
 
@@ -239,7 +244,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
 
                                object collapsibleEnd = getCollapsibleParent.Invoke(depInfo.EndTask);
 
-                               if (collapsibleEnd != null)
+                               if (collapsibleEnd != null && collapsibleEnd != collapsibleStart)
                                {
                                    FlexyNodeData fndEnd = fxgantt.FlatTreeItemsSource.GetItemFromDataSource(collapsibleEnd) as FlexyNodeData;
 
