@@ -153,6 +153,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
             if (depView != null)
             {
                 this.Remove(depView);
+                depView.Dispose();
             }
         }
     }
