@@ -63,17 +63,19 @@ namespace MelleRa.Windows.Controls.FlexyGantt
 
             // The scroll handler is attached on a later dispatcher pass, after FlexyTable exists,
             // and only when chart virtualization is on.
-            _fg.FlexyTableCreated += (a, b) =>
-            {
-                this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
-                {
-                    if (GanttChart.UseChartVirtualization)
-                        _fg.FlexyTable.VerticalScrollBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(VerticalScrollBar_ValueChanged);
-                }));
-            };
+            _fg.FlexyTableCreated += FG_FlexyTableCreated;
 
             _fg.FlatTreeItemsSource.CollectionChanged += new NotifyCollectionChangedEventHandler(FlatTreeItemsSource_CollectionChanged);
             
+        }
+
+        private void FG_FlexyTableCreated(object sender, EventArgs e)
+        {
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                if (GanttChart.UseChartVirtualization)
+                    _fg.FlexyTable.VerticalScrollBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(VerticalScrollBar_ValueChanged);
+            }));
         }
 
         /// <summary>
@@ -118,6 +120,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
             if (_fg.FlexyTable != null && _fg.FlexyTable.VerticalScrollBar != null)
                 _fg.FlexyTable.VerticalScrollBar.ValueChanged -= new RoutedPropertyChangedEventHandler<double>(VerticalScrollBar_ValueChanged);
             
+            _fg.FlexyTableCreated -= FG_FlexyTableCreated;
             _fg.FlatTreeItemsSource.CollectionChanged -= new NotifyCollectionChangedEventHandler(FlatTreeItemsSource_CollectionChanged);
 
             this.ClearValue(DependencyTypeProperty);
@@ -217,6 +220,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
             Binding newBinding = new Binding();
             newBinding.Path = binding.Path;
             newBinding.Converter = binding.Converter;
+            newBinding.ConverterParameter = binding.ConverterParameter;
             newBinding.Mode = binding.Mode;
 
             // With no data context the binding has no Source and resolves against this element's
@@ -584,6 +588,11 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                     this.SetBinding(StartRowIndexProperty, startRowBinding);
                 }
             }
+            else
+            {
+                StartFlexyNodeData = null;
+                StartRowIndex = -1;
+            }
 
             // Update EndFlexyNodeData if EndRowItem is not null
             if (EndRowItem != null)
@@ -600,6 +609,11 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                     BindingOperations.ClearBinding(this, EndRowIndexProperty);
                     this.SetBinding(EndRowIndexProperty, endRowBinding);
                 }
+            }
+            else
+            {
+                EndFlexyNodeData = null;
+                EndRowIndex = -1;
             }
 
             UpdateVisibility();
