@@ -72,6 +72,10 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                 case NotifyCollectionChangedAction.Remove:
                     OnItemsRemoved(e);
                     break;
+                case NotifyCollectionChangedAction.Move:
+                    OnItemsRemoved(e);
+                    OnItemsAdded(e);
+                    break;
                 case NotifyCollectionChangedAction.Replace:
                     // Replace notifications throw here, so sources that replace elements in place
                     // cannot be connected.
