@@ -61,7 +61,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         {
             // Expanded and Collapsed bubble up from nested items, so the check makes only the
             // item's own event act, not a descendant's.
-            if(e.Source == e.OriginalSource)
+            if(e.OriginalSource == sender)
             _parent.ClearHierarchyFromList(sender as FlexyTreeViewItem,false);
         }
 
@@ -69,7 +69,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
 
         void item_Expanded(object sender, RoutedEventArgs e)
         {
-            if (e.Source == e.OriginalSource)
+            if (e.OriginalSource == sender)
             {
                 FlexyTreeViewItem tvi = (sender as FlexyTreeViewItem);
 
