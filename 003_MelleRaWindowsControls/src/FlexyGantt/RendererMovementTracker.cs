@@ -317,7 +317,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                 asTracker.MouseMovedTo(p3, IsVerticallyMoving);
 
             }
-            else if (!IsShifting)
+            else if (!IsShifting && !IncludeVerticalMovingSupport)
             {
                 if (!GanttChart.IsStartTimesReadOnly) IsShifting = true;
             }
