@@ -793,7 +793,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                         this.SetValue(BoundEndTimeProperty, value);
                     }
 
-                    OnTimeChanged(true, _localEndTime, old);
+                    OnTimeChanged(false, _localEndTime, old);
                 }
             }
         }
