@@ -63,19 +63,22 @@ namespace MelleRa.Windows.Controls.Gantt
         {
             if (_dirtyList.Contains(ui) == false)
             {
-                // If no queued item has insertBeforeType, the item is not added at all.
+                // If no queued item has insertBeforeType, the item is added at the end.
                 if (insertBeforeType != null)
                 {
                     int chdCntr = -1;
+                    bool inserted = false;
                     foreach (IUIUpdateable chd in _dirtyList)
                     {
                         chdCntr++;
                         if (chd.GetType() == insertBeforeType)
                         {
                             _dirtyList.Insert(chdCntr, ui);
+                            inserted = true;
                             break;
                         }
                     }
+                    if (!inserted) _dirtyList.Add(ui);
                 }
                 else
                 {
