@@ -110,7 +110,7 @@ namespace MelleRa.Windows.Controls.Gantt {
             if (factor <= 0d) throw new NotSupportedException("ZoomUIFactor has to be called with a factor > 0");
             if (factor == 1d) return;
             RowHeight = Math.Ceiling(factor * RowHeight);
-            MinTimeUnitWidthForHeaderVisibility = Math.Ceiling(factor * MinTimeUnitWidthForHeaderVisibility);
+            MinTimeUnitWidthForHeaderVisibility = Math.Max(10d, Math.Ceiling(factor * MinTimeUnitWidthForHeaderVisibility));
             BaseTimeUnitWidthMaximum = Math.Ceiling(factor * BaseTimeUnitWidthMaximum);
             BaseTimeUnitWidthMinimum = Math.Ceiling(factor * BaseTimeUnitWidthMinimum);
             BaseTimeUnitWidth = Math.Ceiling(factor * BaseTimeUnitWidth);
@@ -245,14 +245,14 @@ namespace MelleRa.Windows.Controls.Gantt {
         /// <summary>
         /// The width must stay within the minimum and maximum; otherwise the callback throws. A
         /// valid change refreshes which headers are visible, then raises Zoomed with true when the
-        /// new width is smaller.
+        /// new width is larger.
         /// </summary>
         private static void BaseTimeUnitWidthChangedStatic(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             GanttBase gantt = d as GanttBase;
             if ((double)e.NewValue < gantt.BaseTimeUnitWidthMinimum) throw new Exception("GanttBase.BaseTimeUnitWidth cannot be less than " + gantt.BaseTimeUnitWidthMinimum.ToString() + ".");
             if ((double)e.NewValue > gantt.BaseTimeUnitWidthMaximum) throw new Exception("GanttBase.BaseTimeUnitWidth cannot be greater than " + gantt.BaseTimeUnitWidthMaximum.ToString() + ".");
             gantt.OnHeadersChanged();
-            gantt.OnZoomed((double)e.OldValue > (double)e.NewValue);
+            gantt.OnZoomed((double)e.OldValue < (double)e.NewValue);
         }
 
         private static void BaseTimeUnitWidthMaximumChangedStatic(DependencyObject d, DependencyPropertyChangedEventArgs e) {
