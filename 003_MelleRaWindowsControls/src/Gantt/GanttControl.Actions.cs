@@ -120,7 +120,7 @@ namespace MelleRa.Windows.Controls.Gantt
         protected override void OnExecuteCore()
         {
             IActivity act = GetActivity();
-            act.PreferredStartTime = NewTime;
+            act.PreferredStartTime = OldPrefTime;
             act.EndTime = NewTime;
             GC.RaiseActivityTimeChanged(act, ActivityTimeChangeType.DurationResized, NewTime);
         }
