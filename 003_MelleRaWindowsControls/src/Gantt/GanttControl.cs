@@ -1311,8 +1311,8 @@ namespace MelleRa.Windows.Controls.Gantt
         }
 
         /// <summary>
-        /// Counts the rows shown under an expanded activity. Each child counts one, plus its own
-        /// visible descendants, and a collapsed activity counts zero. Example: an expanded activity
+        /// Counts the rows shown under an expanded activity. Each child not filtered out counts one,
+        /// plus its own visible descendants, and a collapsed activity counts zero. Example: an expanded activity
         /// whose children are an expanded one with two leaves and a collapsed one with three gives
         /// 1 + 2 + 1 = 4.
         /// </summary>
@@ -1324,6 +1324,8 @@ namespace MelleRa.Windows.Controls.Gantt
             int visible = 0;
             foreach (var child in activity.ChildActivities)
             {
+                if (child.IsFilteredOut)
+                    continue;
                 visible++;
                 visible += GetVisibleChildCount(child);
             }
