@@ -131,7 +131,16 @@ namespace MelleRa.Windows.Controls.Gantt
                 level = parentView.IndentLevel + 1;
             }
 
-            AddActivities(newActivity, parentView, model, level);
+            if (parentView != null)
+            {
+                // The new row goes directly after the last descendant row of its parent.
+                int index = this.IndexOf(parentView) + 1;
+                while (index < this.Count && this[index].IndentLevel > parentView.IndentLevel)
+                    index++;
+                this.Insert(index, new GanttActivityView(newActivity, parentView, model, gantt));
+            }
+            else
+                AddActivities(newActivity, parentView, model, level);
         }
 
         #endregion 
