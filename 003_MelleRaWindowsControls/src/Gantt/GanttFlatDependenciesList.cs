@@ -51,6 +51,13 @@ namespace MelleRa.Windows.Controls.Gantt
         {
             IActivityDependency source;
 
+            // a reset carries no items, so rebuild the views from the model
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                CreateFromModel(this.model);
+                return;
+            }
+
             // remove the mapped dependencies too
             if (e.OldItems != null)
             {
