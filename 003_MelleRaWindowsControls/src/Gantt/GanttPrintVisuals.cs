@@ -285,9 +285,8 @@ namespace MelleRa.Windows.Controls.Gantt
             // When both fit counts are zero the scale stays at 1.0 and only the cap applies.
             if (fitInXPages > 0 || fitInYPages != 0)
             {
-                // This branch is taken only when both counts are exactly 1. Any other pair with
-                // both set falls to the else branch, where the X count wins.
-                if (fitInYPages == 1 && fitInXPages == 1)
+                // This branch is taken when both counts are set.
+                if (fitInYPages != 0 && fitInXPages != 0)
                 {
                     double xScale = printableWidth * fitInXPages / totalDesiredSize.Width;
                     double yScale = printableHeight * fitInYPages / totalDesiredSize.Height;
@@ -636,9 +635,9 @@ namespace MelleRa.Windows.Controls.Gantt
                 {
                     VisualBrush brsh = new VisualBrush(target);
                     brsh.Stretch = Stretch.None;
-                    // The full bounds are drawn, and the bitmap crops them to customWidth. The
-                    // horzOffset value is not used for drawing here.
-                    dc.DrawRectangle(brsh, null, new Rect(new Point(0, 0), bounds.Size));
+                    // The full bounds are drawn shifted left by horzOffset, and the bitmap crops
+                    // them to customWidth.
+                    dc.DrawRectangle(brsh, null, new Rect(new Point(-horzOffset, 0), bounds.Size));
                 }
 
                 result.Render(dv);
