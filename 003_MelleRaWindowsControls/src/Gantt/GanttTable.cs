@@ -259,9 +259,10 @@ protected GanttControl GanttControl{
 						changeInfo = e.EditingElement.Tag as CellChangeInfo;
 						changeInfo.Tag = a.PreferredStartTime;
 					}
-					// A commit in either the start or the end column writes the picked value to
-					// PreferredStartTime.
-					a.PreferredStartTime = value;
+					// A commit in the start column writes the picked value to PreferredStartTime,
+					// and a commit in the end column writes it to EndTime.
+					if (e.Column.Header.ToString() == EndTimeColumnHeaderText) a.EndTime = value;
+					else a.PreferredStartTime = value;
 				}
 			}
 		}
