@@ -143,7 +143,8 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                 foreach (var obj in e.OldItems)
                 {
                     var activity = (IActivity)obj;
-                    UnsubscribeToChildEvents(activity);
+                    if (e.Action != NotifyCollectionChangedAction.Move)
+                        UnsubscribeToChildEvents(activity);
                 }
             }
 
@@ -153,7 +154,8 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                 foreach (var obj in e.NewItems)
                 {
                     var activity = (IActivity)obj;
-                    SubscribeToChildEvents(activity);
+                    if (e.Action != NotifyCollectionChangedAction.Move)
+                        SubscribeToChildEvents(activity);
                 }
             }
 
@@ -170,7 +172,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 
             // With no children left the roll-up values return to their starting state so the next
             // child added sets them fresh.
-            if (e.Action == NotifyCollectionChangedAction.Remove &&
+            if ((e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Reset) &&
                 this.Count == 0 /* means we just removed all items */ &&
                 this.Model.AutoCalculateSummaryTaskTimes)
             {
