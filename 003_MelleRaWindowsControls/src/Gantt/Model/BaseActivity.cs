@@ -681,7 +681,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             }
             else
             {
-                newTime = new TimePeriodCollection(schedule.ConvertToPreviousWorkingTimeIntervals(finish, -lag)).Finish;
+                newTime = new TimePeriodCollection(schedule.ConvertToPreviousWorkingTimeIntervals(finish, -lag)).Start;
                 return schedule.ConvertToNextWorkingTime(newTime);
             }
         }
