@@ -807,7 +807,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model {
 		/// <returns></returns>
         internal static TimeSpan ComputeDuration(IActivity activity, TimeSpan forEffort, bool adjustDurationOnAssignment) {
             if (!adjustDurationOnAssignment || (activity.Assignments.Count == 0))
-                return activity.Effort;
+                return forEffort;
 
             bool hasCustomResSchedules = false;
             return ConvertEffortToDuration(activity, forEffort, adjustDurationOnAssignment,
@@ -984,6 +984,12 @@ namespace MelleRa.Windows.Controls.Gantt.Model {
         private void actitivites_ChildCollectionChanged(object sender, 
             NotifyCollectionChangedEventArgs e) {
             IActivity parent = sender as IActivity;
+            if (e.OldItems != null) {
+                foreach (object item in e.OldItems) {
+                    IActivity activity = (IActivity)item;
+                    RecursivelyUnRegisterActivities(activity);
+                }
+            }
             if (e.NewItems != null) {
                 foreach (object item in e.NewItems) {
                     IActivity activity = (IActivity)item;
@@ -993,12 +999,6 @@ namespace MelleRa.Windows.Controls.Gantt.Model {
                         RemoveAnyParentChildDependencies(parent, activity);
                     }
                     RecursivelyRegisterActivities(activity);
-                }
-            }
-            else if (e.OldItems != null) {
-                foreach (object item in e.OldItems) {
-                    IActivity activity = (IActivity)item;
-                    RecursivelyUnRegisterActivities(activity);
                 }
             }
         }
