@@ -78,14 +78,21 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         /// <returns></returns>
         public bool DoesConstraintExist(IActivity from, IActivity to, bool onlyDirect)
         {
-            // Walks predecessors recursively when not direct; this has no visited set, so a cycle
-            // of links would recurse without end.
+            return DoesConstraintExist(from, to, onlyDirect, new HashSet<IActivity>());
+        }
+
+        private bool DoesConstraintExist(IActivity from, IActivity to, bool onlyDirect, HashSet<IActivity> visited)
+        {
+            // Walks predecessors recursively when not direct; each activity is walked once, so a
+            // cycle of links ends the walk.
+            if (!visited.Add(to))
+                return false;
             IList<IActivityDependency> list = GetPredecessors(to);
             foreach (var dependency in list)
             {
                 if (dependency.FromActivity == from)
                     return true;
-                if (!onlyDirect && DoesConstraintExist(from, dependency.FromActivity, onlyDirect))
+                if (!onlyDirect && DoesConstraintExist(from, dependency.FromActivity, onlyDirect, visited))
                     return true;
             }
             return false;
@@ -142,7 +149,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         {
             // Old items are removed from the index and disposed before the base notification, and
             // new ones indexed, so handlers see a consistent index.
-            if (e.OldItems != null)
+            if (e.Action != NotifyCollectionChangedAction.Move && e.OldItems != null)
             {
                 foreach (var oi in e.OldItems)
                 {
@@ -153,7 +160,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                 }
             }
 
-            if (e.NewItems != null)
+            if (e.Action != NotifyCollectionChangedAction.Move && e.NewItems != null)
             {
                 foreach (var ni in e.NewItems)
                 {
