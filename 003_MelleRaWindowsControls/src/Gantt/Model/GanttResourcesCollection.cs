@@ -39,7 +39,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         protected override void OnCollectionChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             IGanttResource ganttRes;
-            if(e.OldItems !=null)
+            if(e.OldItems !=null && e.Action != System.Collections.Specialized.NotifyCollectionChangedAction.Move)
             {
                 foreach (var item in e.OldItems)
                 {
@@ -49,7 +49,8 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     // entry.
                     _resByID.Remove(ganttRes.ResourceID);
                     if (!string.IsNullOrEmpty(ganttRes.ResourceName)) _resByName.Remove(ganttRes.ResourceName);
-                    ganttRes.Dispose();
+                    // Replaced resources are disposed in SetItem.
+                    if (e.Action != System.Collections.Specialized.NotifyCollectionChangedAction.Replace) ganttRes.Dispose();
                 }
             }
             if (e.NewItems != null)
@@ -68,11 +69,11 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 
         protected override void SetItem(int index, IGanttResource item)
         {
-            // The old item is unindexed and disposed before the replacement is stored, then the
-            // new item is indexed.
+            // The old item is unindexed and, unless it is the same instance, disposed before the
+            // replacement is stored, then the new item is indexed.
             _resByID.Remove(this[index].ResourceID);
             if (!string.IsNullOrEmpty(this[index].ResourceName)) _resByName.Remove(this[index].ResourceName);
-            this[index].Dispose();
+            if (!ReferenceEquals(this[index], item)) this[index].Dispose();
 
             base.SetItem(index, item);
 
