@@ -136,6 +136,9 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             // Skips the Reset notification when there is nothing to clear.
             if (this.Count == 0) return;
             
+            foreach (ResourceAssignment assgn in this)
+                assgn.Resource.PropertyChanged -= new PropertyChangedEventHandler(Resource_PropertyChanged);
+
             base.ClearItems();
         }
     }
