@@ -81,6 +81,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         }
         private void OnActivityRemoved(IActivity activity)
         {
+            activity.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(activity_PropertyChanged);
             // Only resources currently in the model are checked.
             foreach (var res in Model.GanttResources)
             {
