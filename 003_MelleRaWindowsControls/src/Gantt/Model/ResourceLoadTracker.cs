@@ -285,7 +285,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             }
             else
             {
-                for (int i = 0; i <= orderedLoadInfoCount - 1; i++)
+                for (int i = 0; i <= _orderedLoadInfos.Count - 1; i++)
                 {
                     LoadInfo ordli = _orderedLoadInfos[i];
                     // li ends before this entry begins, so it fits here without overlap.
@@ -294,7 +294,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                         CombineOrInsert(i, li);
                         return;
                     }
-                    if (i == orderedLoadInfoCount - 1)
+                    if (i == _orderedLoadInfos.Count - 1)
                     {
                         if (ordli.TimePeriod.End <= li.TimePeriod.Start)
                         {
