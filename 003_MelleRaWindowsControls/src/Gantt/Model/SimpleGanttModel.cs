@@ -57,10 +57,11 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             }
             else
             {
-                // With no argument a fresh activity is always added to Activities, whatever
-                // addToBoundList says.
+                // With no argument a fresh activity is created; it is only added to Activities
+                // when addToBoundList is true.
                 var act = new SimpleActivity(this);
-                Activities.Add(act);
+                if (addToBoundList)
+                    Activities.Add(act);
                 newActivity = act;
             }
 
