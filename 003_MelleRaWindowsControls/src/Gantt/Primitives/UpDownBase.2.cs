@@ -152,6 +152,10 @@ namespace MelleRa.Windows.Controls.Gantt.Primitives
             {
                 Value = IsCyclic ? TimeSpan.MinValue : TimeSpan.MaxValue;
             }
+            catch (OverflowException)
+            {
+                Value = IsCyclic ? TimeSpan.MinValue : TimeSpan.MaxValue;
+            }
         }
 
         /// <summary>
@@ -168,6 +172,10 @@ namespace MelleRa.Windows.Controls.Gantt.Primitives
                 Value = ts;
             }
             catch (ArgumentOutOfRangeException)
+            {
+                Value = IsCyclic ? TimeSpan.MaxValue : TimeSpan.MinValue;
+            }
+            catch (OverflowException)
             {
                 Value = IsCyclic ? TimeSpan.MaxValue : TimeSpan.MinValue;
             }
