@@ -1003,9 +1003,11 @@ namespace MelleRa.Windows.Controls.Gantt
             else if (source.SelectedItems.Count == 0 && e.RemovedItems != null && e.RemovedItems.Count > 0)
             {
                 // With the selection emptied, the handle and popup are hidden. The popup is
-                // created lazily, so this path depends on a popup already existing.
-                handle.Visibility = Visibility.Hidden;
-                popup.IsOpen = false;
+                // created lazily, so it may not exist yet here.
+                if (handle != null)
+                    handle.Visibility = Visibility.Hidden;
+                if (popup != null)
+                    popup.IsOpen = false;
             }
             else
             {
