@@ -349,10 +349,7 @@ namespace MelleRa.Windows.Controls.Gantt
             DateTime start = (lowOpen < lowClosed ? lowOpen : lowClosed);
             DateTime end = (highOpen > highClosed ? highOpen : highClosed);
 
-            if (IsPositiveDuration(this) == IsPositiveDuration(other))
-                return new TimePeriod(start, end);
-            else
-                return new TimePeriod(end, start);
+            return new TimePeriod(start, end);
         }
     }
 }
