@@ -113,6 +113,8 @@ namespace MelleRa.Windows.Controls.Gantt
                         {
                             TimePeriod merged = currentTimePeriod.Union(timePeriod);
                             this._intervals[i] = merged;
+                            TimeSpan absorbed = AbsorbFollowing(i);
+                            merged = this._intervals[i];
 
                             if (merged.Start < this._start)
                             {
@@ -121,7 +123,7 @@ namespace MelleRa.Windows.Controls.Gantt
 
                             // Only the growth of the merged interval is added to the total, e.g.
                             // [9:00-11:00] merged with [8:00-10:00] adds 1 hour.
-                            this._duration += merged.Duration - currentTimePeriod.Duration;
+                            this._duration += merged.Duration - currentTimePeriod.Duration - absorbed;
 
                             if (merged.End > this._end)
                             {
@@ -133,14 +135,16 @@ namespace MelleRa.Windows.Controls.Gantt
                         else
                         {
                             TimePeriod prev = previous.Value;
-                            // Here the current interval is joined with the previous one, and the
-                            // new period itself is not passed to Union.
-                            TimePeriod merged = currentTimePeriod.Union(prev);
+                            // Here the current interval is joined with the previous one and with
+                            // the new period.
+                            TimePeriod merged = currentTimePeriod.Union(prev).Union(timePeriod);
                             this._intervals.RemoveAt(i);
                             // After RemoveAt the previous interval is still at i-1, so the merge
                             // replaces it in place.
                             this._intervals[i - 1] = merged;
-                            this._duration += merged.Duration - currentTimePeriod.Duration;
+                            TimeSpan absorbed = AbsorbFollowing(i - 1);
+                            merged = this._intervals[i - 1];
+                            this._duration += merged.Duration - currentTimePeriod.Duration - prev.Duration - absorbed;
 
                             if (merged.End > this._end)
                             {
@@ -173,14 +177,15 @@ namespace MelleRa.Windows.Controls.Gantt
                         else
                         {
                             TimePeriod nxt = next.Value;
-                            TimePeriod merged = currentTimePeriod.Union(nxt);
+                            TimePeriod merged = currentTimePeriod.Union(timePeriod).Union(nxt);
                             // After RemoveAt the next interval has shifted down to index i, so the
                             // merge overwrites it.
                             this._intervals.RemoveAt(i);
                             this._intervals[i] = merged;
-                            // Only the current interval's duration is subtracted here, even though
-                            // the next one's span is also folded in.
-                            this._duration += merged.Duration - currentTimePeriod.Duration;
+                            TimeSpan absorbed = AbsorbFollowing(i);
+                            merged = this._intervals[i];
+                            // The durations of all intervals folded into the merge are subtracted here.
+                            this._duration += merged.Duration - currentTimePeriod.Duration - nxt.Duration - absorbed;
 
                             if (merged.End > this._end)
                             {
@@ -242,6 +247,18 @@ namespace MelleRa.Windows.Controls.Gantt
             {
                 this.Add(interval);
             }
+        }
+
+        private TimeSpan AbsorbFollowing(int index)
+        {
+            TimeSpan removed = TimeSpan.Zero;
+            while (index + 1 < this._intervals.Count && this._intervals[index + 1].Start <= this._intervals[index].End)
+            {
+                removed += this._intervals[index + 1].Duration;
+                this._intervals[index] = this._intervals[index].Union(this._intervals[index + 1]);
+                this._intervals.RemoveAt(index + 1);
+            }
+            return removed;
         }
 
         /// <summary>
