@@ -81,7 +81,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
             // The rows presenter is looked up before the ItemsSource check, and only visible
             // descendants are searched.
             DataGridRowsPresenter presenter = GetChild<DataGridRowsPresenter>(grid, true);
-            if (grid.ItemsSource != null)
+            if (grid.ItemsSource != null && presenter != null)
             {
                 System.Collections.IEnumerable list = grid.ItemsSource;
                 int minIndex = int.MaxValue;
