@@ -32,13 +32,13 @@ namespace MelleRa.Windows.Controls.Gantt.View
 		}
 
 		/// <summary>
-		/// Only the removed item is reset to -1; items after it keep their old index until the next
-		/// insert.
+		/// The removed item is reset to -1 and the remaining items are renumbered.
 		/// </summary>
 		protected override void RemoveItem(int index)
 		{
 			SetIndex(this[index], -1);
 			base.RemoveItem(index);
+			UpdateIndexProperties();
 		}
 
 		/// <summary>
