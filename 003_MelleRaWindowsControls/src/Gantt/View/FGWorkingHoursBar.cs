@@ -257,7 +257,9 @@ namespace MelleRa.Windows.Controls.Gantt.View
 
                 if (p != null)
                 {
-                    return p.GetValue(taskObject, null) as WorkTimeSchedule;
+                    var s = p.GetValue(taskObject, null) as WorkTimeSchedule;
+                    if (s != null)
+                        return s;
                 }
             }
 
