@@ -94,8 +94,9 @@ namespace MelleRa.Windows.Controls.Gantt.View
             foreach(var cr in rangeInfos)
             {
                 var rangeInfo = cr;
-                // A range is kept only if its start or end falls inside the view.
-                if((rangeInfo.StartTime >= ViewStartTime && rangeInfo.StartTime < ViewEndTime) || (rangeInfo.EndTime > ViewStartTime && rangeInfo.EndTime <= ViewEndTime))
+                // A range is kept if its start or end falls inside the view, or if it covers the whole view.
+                if((rangeInfo.StartTime >= ViewStartTime && rangeInfo.StartTime < ViewEndTime) || (rangeInfo.EndTime > ViewStartTime && rangeInfo.EndTime <= ViewEndTime)
+                    || (rangeInfo.StartTime < ViewStartTime && rangeInfo.EndTime > ViewEndTime))
                 {
                     var ts = rangeInfo.EndTime - rangeInfo.StartTime;
                     var sType = TimeScaleType.Hours;
