@@ -150,7 +150,8 @@ DependencyProperty.Register("DependencyLineBarStroke", typeof(Brush), typeof(Gan
         {
             base.ClearContainerForItemOverride(element, item);
             // Paired with the added notification in GetContainerForItemOverride.
-            GC.OnDependencyLineRemoved(new DependencyLineEventArgs((GanttDependencyLine)element));
+            if (!ReferenceEquals(element, item))
+                GC.OnDependencyLineRemoved(new DependencyLineEventArgs((GanttDependencyLine)element));
         }
 
         protected override bool IsItemItsOwnContainerOverride(object item)
