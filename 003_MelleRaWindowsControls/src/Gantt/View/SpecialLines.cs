@@ -134,23 +134,19 @@ namespace MelleRa.Windows.Controls.Gantt.View
                             // of the month.
                             int diffInMonths = (spLineInfo.LineDateTime.Year - ViewStartTime.Year) * 12;
                             int temp = spLineInfo.LineDateTime.Month - ViewStartTime.Month;
-                            // When the month difference is zero or negative, 12 minus its
-                            // magnitude is subtracted instead. For March to March of the next year
-                            // this gives 12 - 12 = 0.
-                            if (temp > 0)
-                                diffInMonths += temp;
-                            else
-                                diffInMonths -= 12 - Math.Abs(temp);
+                            // A zero or negative month difference is added as well. For March to
+                            // March of the next year this gives 12 + 0 = 12.
+                            diffInMonths += temp;
 
-                            // The month count is passed as days to the conversion, and the Years
-                            // case below passes years as weeks.
-                            endTimeUnit.Width = TimeComputingUtils.ConvertToUnitsOfBaseType(this.BaseTimeScaleType, TimeScaleType.Days, diffInMonths) * this.BaseTimeUnitWidth;
+                            // The month count is already in units of the base scale, as is the
+                            // year count below.
+                            endTimeUnit.Width = diffInMonths * this.BaseTimeUnitWidth;
 
                             break;
                         case TimeScaleType.Years:
                             endTimeUnit.Type = TimeScaleType.Years;
                             endTimeUnit.Tag = spLineInfo;
-                            endTimeUnit.Width = TimeComputingUtils.ConvertToUnitsOfBaseType(this.BaseTimeScaleType, TimeScaleType.Weeks, spLineInfo.LineDateTime.Year - ViewStartTime.Year) * this.BaseTimeUnitWidth;
+                            endTimeUnit.Width = (spLineInfo.LineDateTime.Year - ViewStartTime.Year) * this.BaseTimeUnitWidth;
                             break;
 
                     }
