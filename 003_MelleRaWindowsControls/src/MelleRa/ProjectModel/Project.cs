@@ -341,7 +341,7 @@ namespace MelleRa.ProjectModel
                     else
                     {
                         resources = ResourcesElem.Descendants(ProjectXMLNamespace + "Resource");
-                        curlevel = resources.ElementAt(index + 1);
+                        curlevel = resources.ElementAt(index);
                         curlevel.AddBeforeSelf(pt.XElement);
                     }
                 }
@@ -391,6 +391,8 @@ namespace MelleRa.ProjectModel
            
             Model = ganttModel;
 
+            foreach (ProjectResource oldRes in ResourceList)
+                oldRes.XElement.Remove();
             ResourceList.Clear();
 
             ProjectResource pr;
