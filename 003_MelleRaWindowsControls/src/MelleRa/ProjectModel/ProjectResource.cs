@@ -47,9 +47,9 @@ namespace MelleRa.ProjectModel
                 if (ResourceName != value || XElement.Element(Namespace + "Name") == null)
 				{
 					XElement.SetElementValue(Namespace + "Name", value);
-					// The notification uses "Name", not the property name "ResourceName", so
-					// bindings on ResourceName are not notified by it.
-					OnPropertyChanged("Name");
+					// The notification uses the property name "ResourceName", so bindings on
+					// ResourceName are notified by it.
+					OnPropertyChanged("ResourceName");
                 }
 			}
 		}
@@ -164,7 +164,7 @@ namespace MelleRa.ProjectModel
 			{
 				// Computing Floor instead of Round to guarantee that the value never exceeds 100
 				// as Project Server imports clamp units of more than 100 and it shows error in import
-				return (int)Math.Floor(GetDoubleDescendantValue("Units", 1) * 100);
+				return (int)Math.Floor((decimal)GetDoubleDescendantValue("Units", 1) * 100);
 			}
 			set
 			{
@@ -414,7 +414,25 @@ namespace MelleRa.ProjectModel
 
 		protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
 		{
-			if (e.Action == NotifyCollectionChangedAction.Add)
+			if (e.Action == NotifyCollectionChangedAction.Reset)
+			{
+				foreach (ProjectTask pt in tasksByID.Values)
+				{
+					pt.SortOrderChanged -= new SortOrderChangedEventHandler(item_SortOrderChanged);
+					pt.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(item_PropertyChanged);
+				}
+				tasksByID.Clear();
+			}
+			else if (e.Action == NotifyCollectionChangedAction.Replace)
+			{
+				foreach (ProjectTask pt in e.OldItems)
+				{
+					pt.SortOrderChanged -= new SortOrderChangedEventHandler(item_SortOrderChanged);
+					pt.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(item_PropertyChanged);
+					tasksByID.Remove(pt.ID);
+				}
+			}
+			if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
 			{
 				foreach (ProjectTask pt in e.NewItems)
 				{
