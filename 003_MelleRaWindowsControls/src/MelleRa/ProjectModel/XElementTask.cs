@@ -162,9 +162,10 @@ namespace MelleRa.ProjectModel
             {
                 if ((EndDate != value) || XElement.Element(Namespace + SubElemNames.EndDateField) == null)
                 {
-                    // This formatted string is never used; the raw DateTime is what gets stored.
-                    string strDateTime = System.Xml.XmlConvert.ToString(value.ToLocalTime(), XmlDateTimeSerializationMode.Unspecified);
-                    XElement.SetElementValue(Namespace + SubElemNames.EndDateField, value);
+                    // Written without a zone designator so the stored text is the clock time as
+                    // given.
+                    string strDateTime = System.Xml.XmlConvert.ToString(value, XmlDateTimeSerializationMode.Unspecified);
+                    XElement.SetElementValue(Namespace + SubElemNames.EndDateField, strDateTime);
                     OnPropertyChanged("EndDate");
                     IsDirty = true;
                 }
@@ -264,9 +265,8 @@ namespace MelleRa.ProjectModel
         {
             get
             {
-                // Reads a fixed element name while the setter writes AssignedResourcesField; both
-                // must name the same element for the change check to work.
-                return GetDescendantValue("AssignedResources");
+                // Getter and setter must name the same element for the change check to work.
+                return GetDescendantValue(SubElemNames.AssignedResourcesField);
             }
             set
             {
