@@ -37,10 +37,9 @@ namespace ExcelOpenXmlPlugin
         {
             var cellStyle = new Dictionary<Border, string>();
 
-            int styleIndex;
-            // StyleIndex must be set on the cell. A cell with no style has a null StyleIndex, so
-            // this line throws instead of falling back to format 0.
-            if (!int.TryParse(cell.StyleIndex.Value.ToString(), out styleIndex))
+            int styleIndex = 0;
+            // A cell with no style has a null StyleIndex, so it falls back to format 0.
+            if (cell.StyleIndex != null && !int.TryParse(cell.StyleIndex.Value.ToString(), out styleIndex))
                 throw new Exception();
 
             // Ссылка на сtyle ячейки
