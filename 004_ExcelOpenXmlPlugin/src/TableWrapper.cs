@@ -33,7 +33,7 @@ namespace ExcelOpenXmlPlugin
 		public TableRow[] GetRows()
 		{
 			IEnumerable<Cell[]> rows = _sheetData.GetRange(FirstCellReference, LastCellReference);
-			return rows.Select((cells, index) => new TableRow(cells.First().GetRow(), cells, index)).ToArray();
+			return rows.Select((cells, index) => new TableRow(cells.Length > 0 ? cells.First().GetRow() : _sheetData.GetRowByIndex(ToWorksheetRowIndex(index)), cells, index)).ToArray();
 		}
 
 		/// <summary>
@@ -162,7 +162,7 @@ namespace ExcelOpenXmlPlugin
 				return 0;
 
 			var borderStyle = _cellHelper.GetCellBorderStyle(row[cellIndex]);
-			var nextBorderStyle = _cellHelper.GetCellBorderStyle(newRow[cellIndex]);
+			var nextBorderStyle = newRow.Count > cellIndex ? _cellHelper.GetCellBorderStyle(newRow[cellIndex]) : null;
 
 			//Если ячейка существует, но для неё задана граница - объединение ячеек закончилось
 			if (newRow.Count > cellIndex)
