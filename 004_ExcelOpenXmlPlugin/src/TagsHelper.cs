@@ -8,8 +8,8 @@ namespace ExcelOpenXmlPlugin
 	public static class TagsHelper
 	{
 		/// <summary>
-		/// Cache keyed by dimension only: the first isCompleteTag value used for a dimension fixes
-		/// the pattern returned later for both flags.
+		/// Cache keyed by dimension and isCompleteTag: complete tags use the dimension as key,
+		/// incomplete tags use -dimension - 1.
 		/// </summary>
 		private static readonly Dictionary<int, Regex> _tableTags = new Dictionary<int, Regex>();
 
@@ -41,7 +41,8 @@ namespace ExcelOpenXmlPlugin
 		{
 			if (dimension < 0)
 				throw new ArgumentOutOfRangeException();
-			if (!_tableTags.ContainsKey(dimension))
+			var key = isCompleteTag ? dimension : -dimension - 1;
+			if (!_tableTags.ContainsKey(key))
 			{
 				var strTag = "(" + (isCompleteTag ? CompleteDimension.ToString() : Dimension.ToString()) + "){" + dimension + "}";
 				// For an incomplete tag of depth 2 or more, only the last dimension may be empty,
@@ -49,9 +50,9 @@ namespace ExcelOpenXmlPlugin
 				if (dimension > 1 && !isCompleteTag)
 					strTag = "(" + CompleteDimension + "){" + (dimension - 1) + "}(" + Dimension + "){1}";
 				var tag = @"#\{" + TagName + strTag + TagFormatting + "?\\}";
-				_tableTags[dimension] = new Regex(tag, RegexOptions.Compiled);
+				_tableTags[key] = new Regex(tag, RegexOptions.Compiled);
 			}
-			return _tableTags[dimension];
+			return _tableTags[key];
 		}
 
 		public static string CreateTag(string tagName, int[] dimIndexes, string format = null)
