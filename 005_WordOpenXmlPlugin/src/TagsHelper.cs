@@ -47,8 +47,8 @@ namespace WordOpenXmlPlugin
         public static Regex ExpandDownTag { get; set; }
 
         /// <summary>
-        /// Cached by dimension alone, so the isCompleteTag value from the first call for a
-        /// dimension applies to every later call.
+        /// Cached by dimension and isCompleteTag together, so each combination keeps its own
+        /// pattern.
         /// </summary>
         public static Regex TableTag(int dimension, bool isCompleteTag)
         {
@@ -57,7 +57,9 @@ namespace WordOpenXmlPlugin
                 throw new ArgumentOutOfRangeException();
             }
 
-            if (!_tableTags.ContainsKey(dimension))
+            int key = isCompleteTag ? dimension : -dimension - 1;
+
+            if (!_tableTags.ContainsKey(key))
             {
                 string dim = "(" + (isCompleteTag ? CompleteDimension : Dimension) + "){" + dimension + "}";
 
@@ -69,10 +71,10 @@ namespace WordOpenXmlPlugin
                 }
 
                 string pattern = "#\\{" + TagName + dim + TagFormatting + "?\\}";
-                _tableTags[dimension] = new Regex(pattern, RegexOptions.Compiled);
+                _tableTags[key] = new Regex(pattern, RegexOptions.Compiled);
             }
 
-            return _tableTags[dimension];
+            return _tableTags[key];
         }
 
         public static string CreateTag(string tagName, int[] dimIndexes, string format = null)
