@@ -43,5 +43,23 @@ namespace MelleRa.Windows.Controls.Tests
             Assert.AreEqual(new DateTime(2013, 8, 17, 11, 0, 0), schedule.GetEnd(new DateTime(2013, 8, 16, 16, 0, 0), TimeSpan.FromHours(2)));
             Assert.AreEqual(new DateTime(2013, 8, 19, 10, 0, 0), schedule.GetEnd(new DateTime(2013, 8, 17, 13, 0, 0), TimeSpan.FromHours(2)));
         }
+
+        [Test]
+        public void OverlappingPeriodsAreMergedAndCountedOnce()
+        {
+            var day = new DateTime(2013, 8, 12);
+            Func<double, double, TimePeriod> hours = (from, to) => new TimePeriod(day.AddHours(from), day.AddHours(to));
+
+            var covering = new TimePeriodCollection(new[] { hours(8, 9), hours(10, 11), hours(7, 12) });
+            var fromPreviousEnd = new TimePeriodCollection(new[] { hours(8, 9), hours(10, 11), hours(9, 10.5) });
+            var intoNext = new TimePeriodCollection(new[] { hours(8, 9), hours(10, 11), hours(8.5, 11.5) });
+
+            CollectionAssert.AreEqual(new[] { hours(7, 12) }, covering);
+            Assert.AreEqual(TimeSpan.FromHours(5), covering.Duration);
+            CollectionAssert.AreEqual(new[] { hours(8, 11) }, fromPreviousEnd);
+            Assert.AreEqual(TimeSpan.FromHours(3), fromPreviousEnd.Duration);
+            CollectionAssert.AreEqual(new[] { hours(8, 11.5) }, intoNext);
+            Assert.AreEqual(TimeSpan.FromHours(3.5), intoNext.Duration);
+        }
     }
 }
