@@ -124,6 +124,19 @@ namespace ExcelOpenXmlPlugin.Tests
         }
 
         [Test]
+        public void TableWithARowHoldingOnlyANoteBesideItIsStillExpanded()
+        {
+            var template = new WorkbookTemplate()
+                .Cell("A1", "Name").Cell("A2", "#{NAME[D]}").Cell("C3", "Note")
+                .Table("A1:A3", "Name");
+            using (var result = Run(template, "NAME", new[] { "Bolt", "Nut" }))
+            {
+                Assert.AreEqual("Bolt", WorkbookTemplate.CellText(result, "A2"));
+                Assert.AreEqual("Nut", WorkbookTemplate.CellText(result, "A3"));
+            }
+        }
+
+        [Test]
         public void PictureIsAnchoredAtItsTagCellAndTheTagGoes()
         {
             var picturePath = Path.Combine(_folder, "logo.png");
