@@ -170,20 +170,20 @@ namespace MelleRa.Windows.Controls.Gantt.View
 				return;
 
 			List< DateTime > times = new List< DateTime >();
-			// The returned flag says whether startTime falls inside a break; that decides whether
-			// the list begins with a break start or a break end.
-			bool isStartTimeInBreak = TimeComputingUtils.GetTimeBreaks( startTime, endTime, schedule, ref times );
-            // One boundary with the start in working time means a break opens and runs past the
-            // range, so endTime closes it.
-            if (!isStartTimeInBreak && times.Count == 1)
+			// The returned flag says whether startTime is working time; the list begins with
+			// startTime, followed by a break start when it is working and a break end when not.
+			bool isStartTimeWorking = TimeComputingUtils.GetTimeBreaks( startTime, endTime, schedule, ref times );
+            // Only startTime in the list with the start in a break means no working time was
+            // found, so endTime closes a break that spans the whole range.
+            if (!isStartTimeWorking && times.Count == 1)
                 times.Add(endTime);
 
 			if( times.Count > 1 )
 			{
 				int currIndex = 0;
-				// When the range opens inside a break, entry 0 ends that break, so pairing starts
-				// from entry 1.
-				if( isStartTimeInBreak )
+				// When the range opens in working time, entry 0 is startTime itself and entry 1
+				// opens the first break, so pairing starts from entry 1.
+				if( isStartTimeWorking )
 					currIndex = 1;
 				for( ; currIndex < times.Count - 1; currIndex++ )
 				{
