@@ -256,7 +256,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         /// Processes the expander cue anytime the cue's state changes to the opposite state.
         /// </summary>
         /// <returns>
-        /// If the method returns false, cue's state is reverted back to its original state. 
+        /// If the method returns true, the click is handled and the cue keeps its original state. 
         /// This can be used to stop expanding/collapsing a cue based on user-defined conditions.
         /// </returns>
         internal override bool ProcessExpanderCueClick(bool curState, DataGridRow row)
