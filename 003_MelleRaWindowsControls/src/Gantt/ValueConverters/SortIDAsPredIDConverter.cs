@@ -1,15 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
-using System.Windows;
 using MelleRa.Windows.Controls.Gantt.Model;
-using System.Windows.Controls;
-using MelleRa.Windows.Controls.Gantt.ValueConverters;
 using System.Windows.Data;
-using MelleRa.Windows.Controls.Gantt.View;
-using System.Linq;
-using MelleRa.Windows.Controls.Gantt.Utils;
-using System.Windows.Input.StylusPlugIns;
 
 namespace MelleRa.Windows.Controls.Gantt.ValueConverters
 {
