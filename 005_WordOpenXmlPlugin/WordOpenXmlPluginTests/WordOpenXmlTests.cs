@@ -154,6 +154,16 @@ namespace WordOpenXmlPlugin.Tests
         }
 
         [Test]
+        public void FormatHoldingTheTagNameIsKeptForEachItem()
+        {
+            var table = Table(Row(Cell("#{N[D]:N2}")));
+            using (var result = Run(new OpenXmlElement[] { table }, "N", new[] { 1.5, 2 }))
+            {
+                CollectionAssert.AreEqual(new[] { "1.50", "2.00" }, RowTexts(BodyOf(result).Elements<Table>().Single()));
+            }
+        }
+
+        [Test]
         public void ColumnWithRightTagIsExpandedPerItem()
         {
             var table = Table(Row(Cell("Month"), Cell("#{MONTH[R]}")), Row(Cell("Sum"), Cell("#{SUM[R]}")));
@@ -180,6 +190,16 @@ namespace WordOpenXmlPlugin.Tests
         }
 
         [Test]
+        public void NestedRowsTakeTheirGroupFromTheBracketNotFromDigitsInTheName()
+        {
+            var table = Table(Row(Cell("#{G1[D]}"), Cell("#{ITEM2[][D]}")));
+            using (var result = Run(new OpenXmlElement[] { table }, "G1", new[] { "A", "B" }, "ITEM2", new[] { new[] { "a1", "a2" }, new[] { "b1" } }))
+            {
+                CollectionAssert.AreEqual(new[] { "A|a1", "A|a2", "B|b1" }, RowTexts(BodyOf(result).Elements<Table>().Single()));
+            }
+        }
+
+        [Test]
         public void MergedBlockIsRepeatedWithoutTheHeaderAbove()
         {
             var table = Table(
@@ -189,6 +209,19 @@ namespace WordOpenXmlPlugin.Tests
             using (var result = Run(new OpenXmlElement[] { table }, "NAME", new[] { "a", "b" }))
             {
                 CollectionAssert.AreEqual(new[] { "Name|Notes", "a|first", "|second", "b|first", "|second" }, RowTexts(BodyOf(result).Elements<Table>().Single()));
+            }
+        }
+
+        [Test]
+        public void MergedFooterBelowTheExpandedRowIsKeptOnce()
+        {
+            var table = PartsTable();
+            table.Append(
+                Row(Cell("Total", MergedCellValues.Restart), Cell("sum")),
+                Row(Cell("", MergedCellValues.Continue), Cell("vat")));
+            using (var result = Run(new OpenXmlElement[] { table }, "NAME", new[] { "Bolt", "Nut" }, "QTY", new[] { "5", "7" }))
+            {
+                CollectionAssert.AreEqual(new[] { "Name|Qty", "Bolt|5", "Nut|7", "Total|sum", "|vat" }, RowTexts(BodyOf(result).Elements<Table>().Single()));
             }
         }
 

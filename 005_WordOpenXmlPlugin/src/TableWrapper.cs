@@ -192,7 +192,7 @@ namespace WordOpenXmlPlugin
 
                     if (vm != null)
                     {
-                        if (vm.Val == null || vm.Val != MergedCellValues.Continue)
+                        if (vm.Val == null || vm.Val == MergedCellValues.Continue)
                         {
                             found = SpanRowsDown(rowIndex + 1) + 1;
                         }

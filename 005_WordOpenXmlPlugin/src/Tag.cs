@@ -29,8 +29,8 @@ namespace WordOpenXmlPlugin
 
             s = s.Substring(2, s.Length - 3);
             Name = TagsHelper.TagName.Match(s).Value;
-            // Replace removes every copy of the name, including copies inside the format text.
-            s = s.Replace(Name, string.Empty);
+            // Only the leading name is cut off; a copy inside the format text stays.
+            s = s.Substring(Name.Length);
 
             var matches = TagsHelper.DefinedDimension.Matches(s);
             DimensionCount = matches.Count;

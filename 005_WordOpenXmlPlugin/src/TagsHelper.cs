@@ -97,12 +97,12 @@ namespace WordOpenXmlPlugin
         }
 
         /// <summary>
-        /// Gives the first run of digits anywhere in the tag, name included, or 0 when there is
-        /// none.
+        /// Gives the number in the tag's first bracket, or 0 when there is none; digits in the
+        /// name are not an index.
         /// </summary>
         public static int GetFirstIndex(string tag)
         {
-            Regex idxReg = new Regex("[0-9]+");
+            Regex idxReg = new Regex("\\[([0-9]+)\\]");
             Match m = idxReg.Match(tag);
             
             if (!m.Success)
@@ -110,7 +110,7 @@ namespace WordOpenXmlPlugin
                 return 0;
             }
 
-            return int.Parse(m.Value);
+            return int.Parse(m.Groups[1].Value);
         }
 
         private static readonly Dictionary<int, Regex> _tableTags;
