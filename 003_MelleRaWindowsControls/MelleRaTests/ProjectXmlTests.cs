@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
 using MelleRa.ProjectModel;
 using NUnit.Framework;
 
@@ -33,6 +36,36 @@ namespace MelleRa.Windows.Controls.Tests
 
             CollectionAssert.AreEqual(new[] { "Design review", "Build" }, reloaded.Tasks.Select(task => task.TaskName));
             StringAssert.Contains("Ivanov", reloaded.Tasks[1].AssignedResources);
+        }
+
+        [Test]
+        public void AssignmentOfATaskOutsideTheTaskListIsSkipped()
+        {
+            var text = File.ReadAllText(Path.Combine(TestContext.CurrentContext.TestDirectory, "project.xml")).Replace("</Assignments>",
+                "<Assignment><UID>2</UID><TaskUID>0</TaskUID><ResourceUID>-65535</ResourceUID></Assignment></Assignments>");
+
+            var project = Project.FromStream(new MemoryStream(Encoding.UTF8.GetBytes(text)));
+
+            CollectionAssert.AreEqual(new[] { "Design", "Build" }, project.Tasks.Select(task => task.TaskName));
+            StringAssert.Contains("Ivanov", project.Tasks[1].AssignedResources);
+        }
+
+        [Test]
+        public void EachEffortChangeSpreadsTheWorkOverTheAssignments()
+        {
+            var project = Load();
+
+            project.Tasks[1].Effort = TimeSpan.FromHours(24);
+            project.Tasks[1].Effort = TimeSpan.FromHours(32);
+
+            var saved = new MemoryStream();
+            project.SaveTo(saved);
+            saved.Position = 0;
+            XNamespace ns = "http://schemas.microsoft.com/project";
+            var assignment = XDocument.Load(saved).Descendants(ns + "Assignment").Single();
+            Assert.AreEqual(TimeSpan.FromHours(32), XmlConvert.ToTimeSpan(assignment.Element(ns + "Work").Value));
+            Assert.AreEqual(TimeSpan.FromHours(32), XmlConvert.ToTimeSpan(assignment.Element(ns + "RemainingWork").Value));
+            Assert.IsNull(assignment.Element(ns + "Resume"));
         }
 
         [Test]

@@ -139,10 +139,8 @@ namespace MelleRa.ProjectModel
                         // part is trimmed.
                         allocUnits = ConverterUtils.ParseAllocUnitsString(v.Substring(v.IndexOf('[')));
                         vv=vv.Substring(0, vv.IndexOf('['));
-                        // Whitespace is trimmed only when a bracket is present, so " Bob" without
-                        // units keeps its leading space when looked up.
-                        vv = vv.Trim();
                     }
+                    vv = vv.Trim();
                     ProjectResource pr = project.ResourceList.GetResourceByName(vv);
                     if (pr == null)
                     {

@@ -188,7 +188,7 @@ namespace MelleRa.ProjectModel
                 taskID = pa.TaskUID;
                 // Assignments whose task UID is -1 or names no loaded task are dropped from the
                 // model but stay in the XML.
-                if (taskID == -1 || this.Tasks.GetTaskByID(taskID) == null)
+                if (taskID == -1 || !this.Tasks.ContainsTask(taskID))
                     continue;
 
                 curTask = this.Tasks.GetTaskByID(taskID);

@@ -280,9 +280,9 @@ namespace MelleRa.ProjectModel
                 // Adding the element if it is not present in the document
                 if (Resume != value || XElement.Element(Namespace + "Resume") == null)
 				{
-					// MinValue means no resume date and is written as an empty element instead of
-					// a date.
-					string str = (value == DateTime.MinValue) ? string.Empty : XmlConvert.ToString(value, XmlDateTimeSerializationMode.Unspecified);
+					// MinValue means no resume date: the element is removed, and the getter's
+					// default gives MinValue back.
+					string str = (value == DateTime.MinValue) ? null : XmlConvert.ToString(value, XmlDateTimeSerializationMode.Unspecified);
 					XElement.SetElementValue(Namespace + "Resume", str);
 					OnPropertyChanged("Resume");
                 }
