@@ -117,6 +117,7 @@ namespace MelleRa.Windows.Controls.Gantt
             // the angle unset.
             ExpanderRotateTranform = (this.GetTemplateChild("Triangle") as Polygon).RenderTransform as RotateTransform;
             useTransitions = true;
+            UpdateExpanderState();
         }
 
         private void SetVisualState(bool useTransitions)

@@ -1265,9 +1265,9 @@ namespace MelleRa.Windows.Controls.Gantt
                                  GetPattern(PatternInterface.Scroll) as IScrollProvider;
 
             // SetScrollPercent is called only when the view scrolls vertically. The horizontal
-            // percent is passed as 0.
+            // percent is passed as -1 (NoScroll), so that axis is left as it is.
             if (scrollProvider.VerticallyScrollable)
-                scrollProvider.SetScrollPercent(0.0, verticalPercent);
+                scrollProvider.SetScrollPercent(-1, verticalPercent);
         }
 
         /// <summary>

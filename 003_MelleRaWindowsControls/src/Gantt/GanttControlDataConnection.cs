@@ -211,10 +211,10 @@ namespace MelleRa.Windows.Controls.Gantt
                 IScrollProvider scrollProv = this.GanttControl.GanttTable.GetScrollProvider();
                 if (scrollProv != null)
                 {
-                    // Setting a vertical percent is only valid when the content can scroll; 0 is
-                    // passed for the horizontal part.
+                    // Setting a vertical percent is only valid when the content can scroll; -1
+                    // (NoScroll) leaves the horizontal part as it is.
                     if (scrollProv.VerticallyScrollable)
-                        scrollProv.SetScrollPercent(0, this.oldVScrollPercent);
+                        scrollProv.SetScrollPercent(-1, this.oldVScrollPercent);
                 }
                 // Unsubscribes after the first layout pass so that the position is restored once
                 // and later layouts leave scrolling alone.

@@ -471,9 +471,9 @@ namespace MelleRa.Windows.Controls.Gantt.View
                     IActivity predActivity = model[predIndex[i]];
                     if (predActivity == null) continue;
 
-                    // The scenario passed in is not used here; the check always runs as a grid
-                    // edit.
-                    if (!model.CanAddNewDependency(predActivity, activity, NewDependencyAddScenarioType.UserGridEdit))
+                    // The check runs under the caller's scenario: a grid edit, or None when undo
+                    // re-applies a saved predecessor string.
+                    if (!model.CanAddNewDependency(predActivity, activity, type))
                         continue;
                     var dep = model.CreateNewDependency(predActivity, activity, depTypes[i], lags[i]);
                 }

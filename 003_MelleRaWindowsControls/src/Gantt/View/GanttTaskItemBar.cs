@@ -1191,13 +1191,10 @@ namespace MelleRa.Windows.Controls.Gantt.View
         private void DepConnectorThumb_DragDelta(object sender, DragDeltaEventArgs e)
         {
             
-            // While shifting, the horizontal change is summed across delta events. Otherwise each
-            // event's change is used as it stands. The vertical change is always used as it
-            // stands.
-            if (ShiftAndConnectionTracker.Global.IsShifting)
-                currentDelta += e.HorizontalChange;
-            else
-                currentDelta = e.HorizontalChange;
+            // Each event's change is taken as it stands, in both modes: the thumb reports it from
+            // the drag's start point, and the thumb does not move while shifting (only the cue
+            // border does).
+            currentDelta = e.HorizontalChange;
             currentDeltaY = e.VerticalChange;
             ShiftAndConnectionTracker.Global.MouseMovedTo(currentDelta, currentDeltaY);
             if (ConnectorCueLine != null)
