@@ -115,11 +115,20 @@ namespace WordOpenXmlPlugin.Tests
         {
             var paragraph = Paragraph("See ");
             paragraph.AppendChild(new Hyperlink(new Run(new Text("site"))) { Anchor = "top" });
+            paragraph.AppendChild(new SdtRun(new SdtContentRun(new Run(new Text(" or page") { Space = SpaceProcessingModeValues.Preserve }))));
             paragraph.AppendChild(new Run(new Text(" for #{NAME}") { Space = SpaceProcessingModeValues.Preserve }));
             using (var result = Run(new OpenXmlElement[] { paragraph }, "NAME", "Bolt"))
             {
-                Assert.AreEqual("See site for Bolt", BodyOf(result).Elements<Paragraph>().First().InnerText);
+                Assert.AreEqual("See site or page for Bolt", BodyOf(result).Elements<Paragraph>().First().InnerText);
             }
+        }
+
+        [Test]
+        public void AlignmentIsSetOnAParagraphWithoutProperties()
+        {
+            var cell = Cell("Bolt");
+            CellUtility.SetAllign(cell, JustificationValues.Center);
+            Assert.AreEqual(JustificationValues.Center, cell.GetFirstChild<Paragraph>().ParagraphProperties.Justification.Val.Value);
         }
 
         private static Table PartsTable()
@@ -248,7 +257,9 @@ namespace WordOpenXmlPlugin.Tests
             }).ToArray();
             var resultPath = Path.Combine(_folder, "combined.docx");
 
-            new WordDocumentCombine().Combine(paths, resultPath);
+            // The second document stays open for writing in another program.
+            using (File.Open(paths[1], FileMode.Open, FileAccess.ReadWrite, FileShare.Read))
+                new WordDocumentCombine().Combine(paths, resultPath);
 
             using (var result = WordprocessingDocument.Open(resultPath, false))
             {

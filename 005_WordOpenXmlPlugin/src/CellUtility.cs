@@ -171,14 +171,13 @@ namespace WordOpenXmlPlugin
             {
                 Val = justificationValue
             };
-            // Each paragraph is expected to already carry ParagraphProperties; the code does not
-            // create them.
+            // A paragraph without ParagraphProperties gets them first.
             ForEachParagraph(
                 cell,
                 paragraph =>
                 {
                     var parProp = paragraph.GetFirstChild<ParagraphProperties>();
-                    (parProp).InsertAt((Justification)jastification.Clone(), 0);
+                    (parProp ?? paragraph.PrependChild(new ParagraphProperties())).InsertAt((Justification)jastification.Clone(), 0);
                 });
         }
 
@@ -247,9 +246,10 @@ namespace WordOpenXmlPlugin
             // delete the old run
             runTobeDeleted.Remove();
         }
-        // Hyperlink text is part of the paragraph text rebuilt below, so the links go too.
-        foreach (var hyperlink in paragraph.Elements<Hyperlink>().ToList())
-            hyperlink.Remove();
+        // Text inside hyperlinks, content controls, fields and other wrappers is part of the
+        // paragraph text rebuilt below, so those wrappers go too.
+        foreach (var wrapper in paragraph.ChildElements.Where(e => !(e is ParagraphProperties) && e.InnerText.Length > 0).ToList())
+            wrapper.Remove();
 
         // With an empty or null oldText the whole paragraph text is replaced by newText.
         string finalText = string.IsNullOrEmpty(oldText) ? newText : text.Replace(oldText, newText);

@@ -32,7 +32,7 @@ namespace WordOpenXmlPlugin
                         .AddAlternativeFormatImportPart(
                         AlternativeFormatImportPartType.WordprocessingML, id);
 
-                    using (FileStream stream = File.Open(documentPaths[i], FileMode.Open))
+                    using (FileStream stream = File.Open(documentPaths[i], FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         formatPart.FeedData(stream);
 
