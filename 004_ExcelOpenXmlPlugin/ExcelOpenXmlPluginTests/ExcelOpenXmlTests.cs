@@ -92,6 +92,14 @@ namespace ExcelOpenXmlPlugin.Tests
         }
 
         [Test]
+        public void EmptyArrayAddsNoRows()
+        {
+            var plugin = new ExcelOpenXml();
+            plugin.DataForOutput["NAMES"] = new string[0];
+            Assert.AreEqual(0, plugin.CountAddRow("NAMES"));
+        }
+
+        [Test]
         public void TableRowIsExpandedPerItemAndRowsBelowMove()
         {
             var template = new WorkbookTemplate()

@@ -43,9 +43,9 @@ namespace ExcelOpenXmlPlugin
             Array valueAsArray = value as Array;
 
             // Returns the element count of a flat array and the inner length of a jagged array,
-            // taken from its first row only. The tag must be present in DataForOutput, or the
-            // indexer throws.
-            return valueAsArray == null ? 0 : 
+            // taken from its first row only; an empty array gives 0. The tag must be present in
+            // DataForOutput, or the indexer throws.
+            return valueAsArray == null || valueAsArray.Length == 0 ? 0 : 
                 (valueAsArray.GetValue(0) as Array == null ? valueAsArray.Length : (valueAsArray.GetValue(0) as Array).Length);
           
         }
@@ -107,8 +107,8 @@ namespace ExcelOpenXmlPlugin
                 var value = DataForOutput[name];
                 Array valueAsArray = value as Array;
                 // dim 0 gives the row count. Any other dim gives the length of the first row of a
-                // jagged array, or 0 when the value is not jagged.
-                return valueAsArray == null ? 0 : (dim == 0 ? valueAsArray.Length : (valueAsArray.GetValue(0) as Array == null ? 0 : (valueAsArray.GetValue(0) as Array).Length));
+                // jagged array, or 0 when the value is empty or not jagged.
+                return valueAsArray == null || valueAsArray.Length == 0 ? 0 : (dim == 0 ? valueAsArray.Length : (valueAsArray.GetValue(0) as Array == null ? 0 : (valueAsArray.GetValue(0) as Array).Length));
             };
 
             var tbls = _documentWrapper.Tables.ToArray();
