@@ -25,10 +25,14 @@ namespace MelleRa.Windows.Controls.Tests
         [Test]
         public void CalendarStringGivesLunchBreakAndHoliday()
         {
-            var schedule = new Calendar(WeekWithLunch + " HOL 2013-08-13").Schedule;
+            var calendar = new Calendar(WeekWithLunch + " HOL 2013-08-13");
+            var schedule = calendar.Schedule;
 
             Assert.AreEqual(new DateTime(2013, 8, 12, 15, 0, 0), schedule.GetEnd(new DateTime(2013, 8, 12, 11, 0, 0), TimeSpan.FromHours(3)));
             Assert.AreEqual(TimeSpan.FromHours(3), schedule.GetEffort(new DateTime(2013, 8, 12, 11, 0, 0), new DateTime(2013, 8, 12, 15, 0, 0)));
+            Assert.AreEqual(new DateTime(2013, 8, 14, 10, 0, 0), schedule.GetEnd(new DateTime(2013, 8, 12, 16, 0, 0), TimeSpan.FromHours(2)));
+
+            calendar._holidayList[0] = new ExceptionDay("Renamed", new DateTime(2013, 8, 13));
             Assert.AreEqual(new DateTime(2013, 8, 14, 10, 0, 0), schedule.GetEnd(new DateTime(2013, 8, 12, 16, 0, 0), TimeSpan.FromHours(2)));
         }
 

@@ -27,12 +27,12 @@ namespace MelleRa.Windows.Controls.Gantt.Primitives
 
         public UpDownBase()
         {
-            InitializeCommands();
         }
 
         static UpDownBase()
         {
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(UpDownBase), new FrameworkPropertyMetadata(typeof(UpDownBase)));
+            InitializeCommands();
         }
 
         public override void OnApplyTemplate()
@@ -84,8 +84,8 @@ namespace MelleRa.Windows.Controls.Gantt.Primitives
         }
 
         /// <summary>
-        /// Called from the instance constructor, so each new instance replaces the static commands
-        /// and registers further class bindings for them.
+        /// Called once from the static constructor, so all instances share the commands and their
+        /// class bindings.
         /// </summary>
         private static void InitializeCommands()
         {

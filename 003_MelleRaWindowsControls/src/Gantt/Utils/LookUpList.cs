@@ -50,8 +50,20 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             T2 value;
-            // New items are added to the dictionary before OldItems are removed, so a Replace
-            // whose new item has the same key as the old one throws as a duplicate.
+            // OldItems are removed before new items are added, so a Move, or a Replace whose new
+            // item has the same key as the old one, is not taken for a duplicate.
+            if (e.OldItems != null)
+            {
+                // remove old objects
+                foreach (object obj in e.OldItems)
+                {
+                    value = (T2)obj;
+                    // Remove on a missing key returns false rather than throwing, so removing an
+                    // item whose key was never recorded is harmless.
+                    dict.Remove(GetKeyFromValue(value));
+                }
+            }
+
             if (e.NewItems != null)
             {
                 T1 key;
@@ -67,18 +79,6 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
                         throw new Exception("Found duplicate key for newly added object in LookUpList.");
 
                     dict.Add(key, value);
-                }
-            }
-
-            if (e.OldItems != null)
-            {
-                // remove old objects
-                foreach (object obj in e.OldItems)
-                {
-                    value = (T2)obj;
-                    // Remove on a missing key returns false rather than throwing, so removing an
-                    // item whose key was never recorded is harmless.
-                    dict.Remove(GetKeyFromValue(value));
                 }
             }
 
